@@ -122,10 +122,10 @@ namespace RangeProtocol
         /// </summary>
         public static string TimeFomart(Double seconds)
         {
-            // Hours is only the hour part, so 90000 seconds (25 hours) shows as "01:00:00".
+            // Hours counts whole days too, so 90000 seconds (25 hours) shows as "25:00:00".
             // Fractions of a second are dropped.
             var date = TimeSpan.FromSeconds(seconds);
-            var hour = date.Hours < 10 ? string.Format("0{0}", date.Hours) : date.Hours.ToString();
+            var hour = date.TotalHours < 10 ? string.Format("0{0}", (int)date.TotalHours) : ((int)date.TotalHours).ToString();
             var min = date.Minutes < 10 ? string.Format("0{0}", date.Minutes) : date.Minutes.ToString();
             var sec = date.Seconds < 10 ? string.Format("0{0}", date.Seconds) : date.Seconds.ToString();
             return string.Format("{0}:{1}:{2}", hour, min, sec);
@@ -165,10 +165,9 @@ namespace RangeProtocol
         {
             if (clip)
             {
-                // width and height go into the right and bottom edges, so they are screen
-                // coordinates. With x=100 and width=800, X is confined to 100..800. Passing null
-                // removes the limit.
-                var rect = new Rect {left = x, top = y, right = width, bottom = height};
+                // The right and bottom edges are x + width and y + height. With x=100 and
+                // width=800, X is confined to 100..900. Passing null removes the limit.
+                var rect = new Rect {left = x, top = y, right = x + width, bottom = y + height};
                 ClipCursor(rect);
             }
             else

@@ -1,6 +1,8 @@
+using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 
 namespace RangeProtocol.Tests
 {
@@ -20,6 +22,28 @@ namespace RangeProtocol.Tests
             var port = ((IPEndPoint) listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        /// <summary>
+        /// The lines that the Windows stand-ins in stubs/ write while the action runs, once there
+        /// are at least that many, or after 5 s.
+        /// </summary>
+        public static string[] Logged(Action action, int lines)
+        {
+            var log = Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("STUBS_LOG", log);
+            try
+            {
+                action();
+                for (var i = 0; i < 50 && File.ReadAllLines(log).Length < lines; i++)
+                    Thread.Sleep(100);
+                return File.ReadAllLines(log);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("STUBS_LOG", null);
+                File.Delete(log);
+            }
         }
     }
 }
