@@ -175,7 +175,7 @@ namespace RangeProtocol
             if (IsMonitorRunning)
                 return "Running";
 
-            var data = new byte[_serial.BytesToRead];
+            byte[] data;
 
             _serial.ReadTimeout = timeOut;
 
@@ -183,6 +183,7 @@ namespace RangeProtocol
             {
                 //访问串口
                 _serial.Open();
+                data = new byte[_serial.BytesToRead];
                 _serial.Read(data, 0, data.Length);
                 _serial.Close();
             }
@@ -217,8 +218,11 @@ namespace RangeProtocol
                 return;
 
             // StopMonitor is also called from the monitor thread on errors. In that case Abort
-            // ends that thread at once.
+            // ends that thread at once. The abort skips the Close at the end of OnReceived, so the
+            // port is closed here once the thread has ended.
             _monitorThread.Abort();
+            _monitorThread.Join();
+            _serial.Close();
             IsMonitorRunning = false;
             _reciveData = null;
         }
