@@ -25,6 +25,15 @@ namespace RangeProtocol.Tests
         }
 
         /// <summary>
+        /// Returns once done is true, or after 5 s.
+        /// </summary>
+        public static void WaitUntil(Func<bool> done)
+        {
+            for (var i = 0; i < 50 && !done(); i++)
+                Thread.Sleep(100);
+        }
+
+        /// <summary>
         /// The lines that the Windows stand-ins in stubs/ write while the action runs, once there
         /// are at least that many, or after 5 s.
         /// </summary>
@@ -35,8 +44,7 @@ namespace RangeProtocol.Tests
             try
             {
                 action();
-                for (var i = 0; i < 50 && File.ReadAllLines(log).Length < lines; i++)
-                    Thread.Sleep(100);
+                WaitUntil(() => File.ReadAllLines(log).Length >= lines);
                 return File.ReadAllLines(log);
             }
             finally
