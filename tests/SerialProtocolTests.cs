@@ -26,8 +26,7 @@ namespace RangeProtocol.Tests
             var near = Path.Combine(_folder, "near");
             var far = Path.Combine(_folder, "far");
             _socat = Process.Start("socat", string.Format("pty,raw,echo=0,link={0} pty,raw,echo=0,link={1}", near, far));
-            for (var i = 0; i < 50 && !(File.Exists(near) && File.Exists(far)); i++)
-                Thread.Sleep(100);
+            Temp.WaitUntil(() => File.Exists(near) && File.Exists(far));
             // Reads and writes of the far end keep apart, so that no buffer is written back.
             _farIn = new FileStream(far, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             _farOut = new FileStream(far, FileMode.Open, FileAccess.Write, FileShare.ReadWrite);
