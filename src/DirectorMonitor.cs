@@ -89,12 +89,14 @@ namespace RangeProtocol
         private void OnTimeout(object state)
         {
             var readyPath = new List<string>();
+            var readyTypes = new Dictionary<string, WatcherChangeTypes>();
             lock (mPendingEvents)
             {
                 readyPath = FindReadyPaths(mPendingEvents);
                 // Ready paths are removed under the lock, but handlers run outside it, so new
                 // events are not blocked during callbacks.
                 readyPath.ForEach(path => mPendingEvents.Remove(path));
+                readyPath.ForEach(path => readyTypes[path] = mPendingChangeTypes[path]);
 
                 if (mPendingEvents.Count == 0)
                 {
@@ -105,7 +107,7 @@ namespace RangeProtocol
             }
 
             // Raised on a thread-pool timer thread.
-            readyPath.ForEach(path => FireEvent(path, mPendingChangeTypes[path]));
+            readyPath.ForEach(path => FireEvent(path, readyTypes[path]));
         }
 
         private List<string> FindReadyPaths(Dictionary<string, DateTime> events)

@@ -51,9 +51,10 @@ namespace RangeProtocol
                         if(ServerMessage.Length != 0)
                             PipeMessage(ServerMessage);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        throw ex;
+                        // A failing read or handler is dropped, so the pipe is still created
+                        // again below for the next client.
                     }
 
                     //重新创建

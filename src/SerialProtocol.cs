@@ -217,11 +217,15 @@ namespace RangeProtocol
             if (!IsMonitorRunning)
                 return;
 
-            // StopMonitor is also called from the monitor thread on errors. In that case Abort
-            // ends that thread at once. The abort skips the Close at the end of OnReceived, so the
-            // port is closed here once the thread has ended.
-            _monitorThread.Abort();
-            _monitorThread.Join();
+            // StopMonitor is also called from the monitor thread on errors. That thread is not
+            // aborted then, as the abort would end this call too; it leaves its loop on the flag.
+            // Any other caller aborts it, which skips the Close at the end of OnReceived, so the
+            // port is closed here.
+            if (Thread.CurrentThread != _monitorThread)
+            {
+                _monitorThread.Abort();
+                _monitorThread.Join();
+            }
             _serial.Close();
             IsMonitorRunning = false;
             _reciveData = null;

@@ -37,8 +37,8 @@ namespace RangeProtocol
             try
             {
                 _receivedCallback = receivedCallback;
-                _server.BeginReceive(ServerReceived, _server);
                 _running = true;
+                _server.BeginReceive(ServerReceived, _server);
             }
             catch (Exception ex)
             {
@@ -69,9 +69,9 @@ namespace RangeProtocol
 
                 udpServer.BeginReceive(ServerReceived, udpServer);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                throw ex;
+                // Not rethrown: on this thread-pool thread it would end the process.
             }
         }
 

@@ -33,6 +33,28 @@ namespace RangeProtocol.Tests
         }
 
         [Fact]
+        public void AHandlerThatThrowsDoesNotEndListening()
+        {
+            var name = Path.GetRandomFileName();
+            var messages = new List<string>();
+            var server = new PipeServer();
+            server.PipeMessage += message =>
+            {
+                lock (messages) messages.Add(message);
+                if (message == "bad")
+                    throw new InvalidDataException(message);
+            };
+            server.Listen(name);
+
+            new PipeClient().Send("bad", name);
+            Temp.WaitUntil(() => messages.Count == 1);
+            Thread.Sleep(1000);
+            new PipeClient().Send("play", name);
+            Temp.WaitUntil(() => messages.Count == 2);
+            lock (messages) Assert.Equal(new[] {"bad", "play"}, messages);
+        }
+
+        [Fact]
         public void SendWithNoServerIsDroppedWithinItsTimeout()
         {
             var watch = Stopwatch.StartNew();

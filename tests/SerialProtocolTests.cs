@@ -86,6 +86,24 @@ namespace RangeProtocol.Tests
         }
 
         [Fact]
+        public void MonitorStopsAndClosesThePortOnItsOwnErrors()
+        {
+            var missing = new SerialProtocol(Path.Combine(_folder, "missing"));
+            missing.StartMonitor();
+            Temp.WaitUntil(() => !missing.IsMonitorRunning);
+            Assert.False(missing.IsMonitorRunning);
+
+            _serial.Monitor += (sender, frame) => { throw new InvalidDataException(); };
+            _serial.StartMonitor();
+            FarSends(0x7B, 0x7D);
+            Temp.WaitUntil(() => !_serial.IsMonitorRunning);
+            Assert.False(_serial.IsMonitorRunning);
+            Assert.False(_serial.IsOpened);
+            _serial.Send("after");
+            Assert.Equal("after", FarReceives(5));
+        }
+
+        [Fact]
         public void SendAndReadOpenThePortForEachCall()
         {
             _serial.Send("play");
