@@ -17,6 +17,9 @@ namespace RangeProtocol.Tests
             server.PipeMessage += message =>
             {
                 lock (messages) messages.Add(message);
+                // A handler that throws must not end the listening.
+                if (message == "play")
+                    throw new InvalidDataException(message);
             };
             server.Listen(name);
 
@@ -30,28 +33,6 @@ namespace RangeProtocol.Tests
             new PipeClient().Send("stop", name);
             Temp.WaitUntil(() => messages.Count == 2);
             lock (messages) Assert.Equal(new[] {"play", "stop"}, messages);
-        }
-
-        [Fact]
-        public void AHandlerThatThrowsDoesNotEndListening()
-        {
-            var name = Path.GetRandomFileName();
-            var messages = new List<string>();
-            var server = new PipeServer();
-            server.PipeMessage += message =>
-            {
-                lock (messages) messages.Add(message);
-                if (message == "bad")
-                    throw new InvalidDataException(message);
-            };
-            server.Listen(name);
-
-            new PipeClient().Send("bad", name);
-            Temp.WaitUntil(() => messages.Count == 1);
-            Thread.Sleep(1000);
-            new PipeClient().Send("play", name);
-            Temp.WaitUntil(() => messages.Count == 2);
-            lock (messages) Assert.Equal(new[] {"bad", "play"}, messages);
         }
 
         [Fact]

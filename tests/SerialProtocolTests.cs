@@ -79,6 +79,11 @@ namespace RangeProtocol.Tests
             Assert.Equal(new[] {new byte[] {0x7B, 0x01, 0x02, 0x7D}}, frames);
 
             _serial.StopMonitor();
+            AssertStoppedWithThePortFree();
+        }
+
+        private void AssertStoppedWithThePortFree()
+        {
             Assert.False(_serial.IsMonitorRunning);
             Assert.False(_serial.IsOpened);
             _serial.Send("after");
@@ -97,10 +102,7 @@ namespace RangeProtocol.Tests
             _serial.StartMonitor();
             FarSends(0x7B, 0x7D);
             Temp.WaitUntil(() => !_serial.IsMonitorRunning);
-            Assert.False(_serial.IsMonitorRunning);
-            Assert.False(_serial.IsOpened);
-            _serial.Send("after");
-            Assert.Equal("after", FarReceives(5));
+            AssertStoppedWithThePortFree();
         }
 
         [Fact]
