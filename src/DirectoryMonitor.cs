@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 
 namespace RangeProtocol
 {
@@ -43,8 +44,8 @@ namespace RangeProtocol
             // relative to the folder.
             mFileSystemWatcher.Renamed += OnRename;
 
-            // The timer starts stopped (due time -1) and is started by the first event.
-            mTimer = new System.Threading.Timer(OnTimeout, null, -1, -1);
+            // The timer starts stopped (due time Infinite) and is started by the first event.
+            mTimer = new System.Threading.Timer(OnTimeout, null, Timeout.Infinite, Timeout.Infinite);
         }
 
         private void mFileSystemWatcher_Renamed(object sender, RenamedEventArgs e)
@@ -88,7 +89,7 @@ namespace RangeProtocol
 
         private void OnTimeout(object state)
         {
-            var readyPath = new List<string>();
+            List<string> readyPath;
             var readyTypes = new Dictionary<string, WatcherChangeTypes>();
             lock (mPendingEvents)
             {
@@ -101,7 +102,7 @@ namespace RangeProtocol
                 if (mPendingEvents.Count == 0)
                 {
                     // The timer stops once nothing is pending, and the next event starts it again.
-                    mTimer.Change(-1, -1);
+                    mTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     mTimerStarted = false;
                 }
             }
