@@ -59,7 +59,6 @@ namespace RangeProtocol
 
                     //重新创建
                     pipeServer.Close();
-                    pipeServer = null;
                     pipeServer = new NamedPipeServerStream(_pipeName, PipeDirection.In, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
                     pipeServer.BeginWaitForConnection(WaitForConnectionCallBack, pipeServer);
                 }
