@@ -182,7 +182,7 @@ namespace RangeProtocol
                         // Any exception, including one thrown by the action itself, schedules a
                         // single retry 3 seconds later. AutoReset false makes the timer fire once.
                         var timer = new Timer {Interval = 3000, AutoReset = false};
-                        timer.Elapsed += (e,f) => WaitFileReady(Path, action);
+                        timer.Elapsed += (sender, args) => WaitFileReady(Path, action);
                         timer.Start();
                     }
                 }

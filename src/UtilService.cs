@@ -53,7 +53,7 @@ namespace RangeProtocol
         /// Looks up an export by name and wraps it as a delegate of type t. The delegate signature
         /// must match the export exactly.
         /// </summary>
-        private static Delegate Invoke(string APIName, Type t, IntPtr hLib)
+        private static Delegate GetDelegate(string APIName, Type t, IntPtr hLib)
         {
             IntPtr Address = GetProcAddress(hLib, APIName);
             Delegate d = Marshal.GetDelegateForFunctionPointer(Address, t);
@@ -65,13 +65,13 @@ namespace RangeProtocol
         /// </summary>
         public static void Shutdown(int para)
         {
-            RtlAdjustPrivilege f1 = (RtlAdjustPrivilege)Invoke("RtlAdjustPrivilege", typeof(RtlAdjustPrivilege), hLib);
-            ZwShutdownSystem f2 = (ZwShutdownSystem)Invoke("ZwShutdownSystem", typeof(ZwShutdownSystem), hLib);
-            int t1 = 0;
+            RtlAdjustPrivilege adjustPrivilege = (RtlAdjustPrivilege)GetDelegate("RtlAdjustPrivilege", typeof(RtlAdjustPrivilege), hLib);
+            ZwShutdownSystem shutdownSystem = (ZwShutdownSystem)GetDelegate("ZwShutdownSystem", typeof(ZwShutdownSystem), hLib);
+            int enabled = 0;
             // Enables privilege 19 for the whole process, since CurrentThread is false, before
             // shutting down. Both return codes are ignored, and para is passed unchanged.
-            f1(19, true, false, ref t1);
-            f2(para);
+            adjustPrivilege(19, true, false, ref enabled);
+            shutdownSystem(para);
         }
             
         /// <summary>
@@ -90,10 +90,10 @@ namespace RangeProtocol
             ulong low = System.UInt64.Parse(strLow, System.Globalization.NumberStyles.HexNumber);
 
             const int LONG_NO_LENGTH = 13;
-            string strV = GetLongNo(high, LONG_NO_LENGTH); // 0-9, A-Z
-            string strU = GetLongNo(low, LONG_NO_LENGTH); 
+            string strHighNo = GetLongNo(high, LONG_NO_LENGTH); // 0-9, A-Z
+            string strLowNo = GetLongNo(low, LONG_NO_LENGTH); 
 
-            return strV + strU;
+            return strHighNo + strLowNo;
         }
 
         private static String GetLongNo(ulong num, int length)
