@@ -56,8 +56,7 @@ namespace RangeProtocol
         private static Delegate GetDelegate(string APIName, Type t, IntPtr hLib)
         {
             IntPtr Address = GetProcAddress(hLib, APIName);
-            Delegate d = Marshal.GetDelegateForFunctionPointer(Address, t);
-            return d;
+            return Marshal.GetDelegateForFunctionPointer(Address, t);
         }
 
         /// <summary>
